@@ -24,6 +24,7 @@ namespace VDRGUI
                 Console.WriteLine(client.LSTT(nummer));
                 Console.WriteLine(client.LSTR(nummer));
             }
+            client.disconnect();
         }
     }
 }

@@ -69,32 +69,36 @@ namespace VDRGUI
         public string connect()
         {
             // The server sends a greeting line on connect. It is read here so that the first reply
-            // read after a command belongs to that command.
+            // read after a command belongs to that command. An open connection is closed first.
+            disconnect();
             Server = new TcpClient(VDR_Server, VDR_Server_Port);
             try
             {
                 Datenstrom = Server.GetStream();
                 DatenstromLeser = new StreamReader(Server.GetStream());
                 string rc = DatenstromLeser.ReadLine();
+                check_response(rc);
                 connected = true;
                 return rc;
             }
             catch (System.InvalidOperationException ex1)
             {
                 connected = false;
+                Server.Close();
                 letzte_Fehlermeldung = ex1;
                 return null;
             }
 
         }
 
-        private bool disconnect()
+        public bool disconnect()
         {
             // Returns false and closes nothing when no connection is open.
             if (connected == true)
             {
                 Datenstrom.Close();
                 DatenstromLeser.Close();
+                Server.Close();
                 connected = false;
             }
             else return false;
@@ -143,6 +147,8 @@ namespace VDRGUI
                         // "a\r\nb\r\n".
                         result = result + line + CRLF;
                         line = DatenstromLeser.ReadLine();
+                        if (line == null)
+                            throw new System.InvalidOperationException("Verbindung beendet ohne Zeile mit .");
                     }
                 else
                     result = line;                      // Error-Code in einer Zeile wurde empfangen.
@@ -159,7 +165,9 @@ namespace VDRGUI
         private void check_response(string response)
         {
             // Sets the error flag for any reply starting with "5". The flag keeps its value until
-            // the next reply is checked.
+            // the next reply is checked. A missing reply (connection ended) throws.
+            if (response == null)
+                throw new System.InvalidOperationException("Verbindung beendet ohne Antwort");
             if (response.StartsWith("5"))
                 error = true;
             else error = false;
@@ -213,6 +221,7 @@ namespace VDRGUI
             antwort = read_single_line_response();
             // Splits on single spaces, so "A B C" gives three elements, and two adjacent spaces
             // give an empty element between them.
+            if (antwort == null) return null;
             return antwort.Split(Convert.ToChar(" "));
         }
     }

@@ -8,6 +8,9 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace VDRGUI
@@ -31,6 +34,26 @@ namespace VDRGUI
             return string.Concat(numbers.Select(n => "250-" + n + " " + lines[n - 1] + "\r\n"));
         }
 
+        // A server for one connection that sends text, ends its side and reads until the client closes.
+        static int Ending(string text)
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            Task.Run(() =>
+            {
+                using (TcpClient peer = listener.AcceptTcpClient())
+                {
+                    NetworkStream stream = peer.GetStream();
+                    byte[] bytes = Encoding.ASCII.GetBytes(text);
+                    stream.Write(bytes, 0, bytes.Length);
+                    peer.Client.Shutdown(SocketShutdown.Send);
+                    stream.CopyTo(Stream.Null);
+                }
+                listener.Stop();
+            });
+            return ((IPEndPoint)listener.LocalEndpoint).Port;
+        }
+
         [Fact]
         public void ConnectReadsGreetingWithEitherForm()
         {
@@ -41,6 +64,26 @@ namespace VDRGUI
             SVDRPClient second = new SVDRPClient();
             Assert.StartsWith("220", second.connect("127.0.0.1", Port));
             Assert.True(second.connected);
+            Assert.True(second.disconnect());
+            Assert.False(second.connected);
+        }
+
+        [Fact(Timeout = 10000)]
+        public async Task ConnectionEndingBeforeReplyGivesNull()
+        {
+            await Task.Run(() =>
+            {
+                SVDRPClient client = new SVDRPClient("127.0.0.1", Ending("220 x\r\n250-1 a\r\n"));
+                Assert.Equal("220 x", client.connect());
+                Assert.Null(client.LSTT());     // ends without the line "."
+                Assert.Null(client.LSTR());     // ends before any reply
+                Assert.NotNull(client.getLastErrorMessage());
+                client.disconnect();
+
+                SVDRPClient silent = new SVDRPClient("127.0.0.1", Ending(""));
+                Assert.Null(silent.connect());
+                Assert.False(silent.connected);
+            });
         }
 
         [Fact]
