@@ -178,18 +178,14 @@ namespace VDRGUI
         // Liste der Timer holen
         public string LSTT(int Nummer)
         {
-            string antwort = "";
             kommando_schicken("LSTT " + Nummer);
-            antwort = read_multi_line_response();
-            return antwort;
+            return read_multi_line_response();
         }
 
         public string LSTT()
         {
-            string antwort = "";
             kommando_schicken("LSTT");
-            antwort = read_multi_line_response();
-            return antwort;
+            return read_multi_line_response();
         }
 
         // RECORDINGS
@@ -197,18 +193,14 @@ namespace VDRGUI
         // Gesamte Liste der Aufnahmen holen
         public string LSTR(int Nummer)
         {
-            string antwort = "";
             kommando_schicken("LSTR " + Nummer);
-            antwort = read_multi_line_response();
-            return antwort;
+            return read_multi_line_response();
         }
 
         public string LSTR()
         {
-            string antwort = "";
             kommando_schicken("LSTR");
-            antwort = read_multi_line_response();
-            return antwort;
+            return read_multi_line_response();
         }
 
         // SINGLELINE COMMANDS
