@@ -214,7 +214,7 @@ namespace VDRGUI
             // Splits on single spaces, so "A B C" gives three elements, and two adjacent spaces
             // give an empty element between them.
             if (antwort == null) return null;
-            return antwort.Split(Convert.ToChar(" "));
+            return antwort.Split(' ');
         }
     }
 }
